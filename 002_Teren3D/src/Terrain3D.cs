@@ -232,6 +232,70 @@ namespace Teren3D
         private int[] indices = null;
         private int triangleCount = 0;
 
+        // načtení povrchu terénu ze souboru .tri: počet bodů, řádky "x y z",
+        // počet trojúhelníků, řádky "a b c" s indexy bodů
+        private void ReadTriangles(string fileName)
+        {
+            System.IO.StreamReader reader = new System.IO.StreamReader(fileName);
+            vertexCount = int.Parse(reader.ReadLine());
+            vertices = new CustomVertex.PositionColored[vertexCount];
+            for (int i = 0; i < vertexCount; i++)
+            {
+                string[] s = reader.ReadLine().Split(' ');
+                vertices[i].X = float.Parse(s[0]);
+                vertices[i].Y = float.Parse(s[1]);
+                vertices[i].Z = float.Parse(s[2]);
+                // barva podle výšky z: zelená o jasu (2 + z) * 100, omezená na 0..255
+                int col = Math.Max(0, Math.Min(255, (int)((2 + vertices[i].Z) * 100)));
+                vertices[i].Color = Color.FromArgb(0, col, 0).ToArgb();
+            }
+
+            triangleCount = int.Parse(reader.ReadLine());
+            indices = new int[3 * triangleCount];
+            for (int i = 0; i < triangleCount; i++)
+            {
+                string[] s = reader.ReadLine().Split(' ');
+                for (int j = 0; j < 3; j++)
+                    indices[3 * i + j] = int.Parse(s[j]);
+            }
+            reader.Close();
+
+            // normalizovaná kopie musí patřit novému povrchu
+            normVertices = null;
+            if (normalized)
+                NormalizeCoordinates();
+
+            return;
+        }
+
+        // normalizace: střed obalového kvádru do počátku, nejdelší strana kvádru = 1
+        private void NormalizeCoordinates()
+        {
+            // není načten povrch : nic nedělat
+            if (vertices == null)
+                return;
+
+            minX = minY = minZ = float.MaxValue;
+            maxX = maxY = maxZ = float.MinValue;
+            foreach (CustomVertex.PositionColored v in vertices)
+            {
+                minX = Math.Min(minX, v.X); maxX = Math.Max(maxX, v.X);
+                minY = Math.Min(minY, v.Y); maxY = Math.Max(maxY, v.Y);
+                minZ = Math.Min(minZ, v.Z); maxZ = Math.Max(maxZ, v.Z);
+            }
+            float size = Math.Max(maxX - minX, Math.Max(maxY - minY, maxZ - minZ));
+
+            normVertices = (CustomVertex.PositionColored[])vertices.Clone();
+            for (int i = 0; i < normVertices.Length; i++)
+            {
+                normVertices[i].X = (vertices[i].X - (minX + maxX) / 2) / size;
+                normVertices[i].Y = (vertices[i].Y - (minY + maxY) / 2) / size;
+                normVertices[i].Z = (vertices[i].Z - (minZ + maxZ) / 2) / size;
+            }
+
+            return;
+        }
+
         // metoda Render - renderovací cyklus, vykreslení povrchu terénu
 
         private void Render()
