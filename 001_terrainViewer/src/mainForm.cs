@@ -28,6 +28,13 @@ namespace terrainViewer
 		private System.Windows.Forms.CheckBox rotateCheckBox;
 		private System.Windows.Forms.Label label1;
 		private Microsoft.DirectX.Vector3 destPosition;
+
+		public mainForm()
+		{
+			InitializeComponent();
+			// The camera starts where NumPad 5 puts it, looking at the origin.
+			eyePosition = new Vector3(0, 10, -20);
+		}
 		
 		private void loadTerrain(string fileName)
 		{
