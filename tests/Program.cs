@@ -44,6 +44,8 @@ static class Program
 	public static bool Answer(CommonDialog dialog, Action open, string button, string field = null, object value = null)
 	{
 		bool shown = false;
+		if (dialog is FileDialog)
+			((FileDialog)dialog).InitialDirectory = folder;
 		Timer timer = new Timer { Interval = 50 };
 		timer.Tick += delegate
 		{
@@ -78,9 +80,13 @@ static class Program
 		return o.GetType().GetMethod(name, Any).Invoke(o, args);
 	}
 
+	// The tests' own folder for their files, where the file dialogs open: a folder such as /tmp can
+	// hold pipes, which Mono's file dialog hangs on.
+	static string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "terrain-tests")).FullName;
+
 	public static string TerrainFile(string text)
 	{
-		string path = System.IO.Path.GetTempFileName();
+		string path = System.IO.Path.Combine(folder, Guid.NewGuid() + ".tri");
 		System.IO.File.WriteAllText(path, text);
 		return path;
 	}
