@@ -103,14 +103,15 @@ public class Terrain3DTests
 			Assert.Equal(new[] { -1 / 5.5f, 2 / 5.5f, -0.5f }, new[] { v[0].X, v[0].Y, v[0].Z });
 			Assert.Equal(Color.FromArgb(0, 255, 0).ToArgb(), v[2].Color);
 
-			// A second, larger file replaces the normalized copy.
+			Key(form, Keys.N);
+			Assert.Same(Get<object>(form, "vertices"), Frame(form).DrawnVertices);
+
+			// A second file, loaded while N is off, gets its own normalized copy when N is pressed.
 			Load(form, "4\n0 0 0\n10 0 0\n0 10 0\n0 0 1\n2\n0 1 2\n1 2 3\n");
+			Key(form, Keys.N);
 			v = (CustomVertex.PositionColored[])Frame(form).DrawnVertices;
 			Assert.Equal(new[] { -0.5f, -0.5f, -0.05f }, new[] { v[0].X, v[0].Y, v[0].Z });
 			Assert.Equal(4, v.Length);
-
-			Key(form, Keys.N);
-			Assert.Same(Get<object>(form, "vertices"), Frame(form).DrawnVertices);
 		});
 	}
 
