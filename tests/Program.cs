@@ -84,9 +84,11 @@ static class Program
 	// hold pipes, which Mono's file dialog hangs on.
 	static string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "terrain-tests")).FullName;
 
+	static int files;
+
 	public static string TerrainFile(string text)
 	{
-		string path = System.IO.Path.Combine(folder, Guid.NewGuid() + ".tri");
+		string path = System.IO.Path.Combine(folder, ++files + ".tri");
 		System.IO.File.WriteAllText(path, text);
 		return path;
 	}
