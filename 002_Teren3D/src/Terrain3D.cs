@@ -107,8 +107,8 @@ namespace Teren3D
                     break;
                 case Keys.N:// normalize - normalizace souřadnic povrchu terénu
                     normalized = !normalized;
-                    // The normalized copy is built only the first time the key is pressed and is
-                    // then reused. Pressing N while no surface is loaded still flips the flag.
+                    // The normalized copy is built the first time the key is pressed for a surface
+                    // and is then reused. Pressing N while no surface is loaded still flips the flag.
                     if (normVertices == null) // normalizace neprovedena : provést
                         NormalizeCoordinates();
                     break;
