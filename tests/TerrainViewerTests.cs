@@ -60,7 +60,7 @@ public class TerrainViewerTests
 			Assert.Equal(new[] { 0, 250, 255 }.Select(g => Color.FromArgb(0, g, 0).ToArgb()), v.Select(p => p.Color));
 			Assert.Equal(3, Get<int>(form, "verticesCount"));
 			Assert.Equal(1, Get<int>(form, "indicesCount"));
-			Assert.Equal(new[] { 0, 1, 2 }, Get<IndexBuffer>(form, "indexBuffer").Lock(0, 0));
+			Assert.Equal(new[] { 0, 1, 2 }, Get<int[]>(Get<IndexBuffer>(form, "indexBuffer"), "data"));
 		});
 	}
 

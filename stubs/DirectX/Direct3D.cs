@@ -81,11 +81,6 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			((Array)data).CopyTo(this.data, lockAtOffset);
 		}
-
-		public Array Lock(int offsetToLock, int sizeToLock)
-		{
-			return data;
-		}
 	}
 
 	public class Device : IDisposable
