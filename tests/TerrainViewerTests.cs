@@ -61,6 +61,18 @@ public class TerrainViewerTests
 			Assert.Equal(3, Get<int>(form, "verticesCount"));
 			Assert.Equal(1, Get<int>(form, "indicesCount"));
 			Assert.Equal(new[] { 0, 1, 2 }, Get<int[]>(Get<IndexBuffer>(form, "indexBuffer"), "data"));
+
+			// The next file releases these buffers. One that breaks off in its triangles is not drawn,
+			// and can be mended and loaded again.
+			VertexBuffer vertices = Get<VertexBuffer>(form, "vertexBuffer");
+			IndexBuffer indices = Get<IndexBuffer>(form, "indexBuffer");
+			string broken = TerrainFile("3\n1 2 3\n4 5 6\n7 8 9\n1\n0 1\n");
+			Assert.Throws<System.Reflection.TargetInvocationException>(() => Call(form, "loadTerrain", broken));
+			Assert.True(vertices.Disposed && indices.Disposed);
+			Assert.NotSame(Get<VertexBuffer>(form, "vertexBuffer"), Frame(form).StreamSource);
+			System.IO.File.WriteAllText(broken, File);
+			Call(form, "loadTerrain", broken);
+			Assert.Same(Get<VertexBuffer>(form, "vertexBuffer"), Frame(form).StreamSource);
 		});
 	}
 

@@ -38,45 +38,50 @@ namespace terrainViewer
 		
 		private void loadTerrain(string fileName)
 		{
-			TextReader reader = new StreamReader(fileName);
-			verticesCount = int.Parse(reader.ReadLine());
-
-			vertexBuffer = new VertexBuffer(typeof(CustomVertex.PositionColored), verticesCount, device, Usage.WriteOnly, CustomVertex.PositionColored.Format, Pool.Default);      
-			// Passing 0, 0 locks the whole buffer.
-			CustomVertex.PositionColored[] data = (CustomVertex.PositionColored[])vertexBuffer.Lock(0, 0);
-			for (int i = 0; i < verticesCount; i++) 
+			using (TextReader reader = new StreamReader(fileName))
 			{
-				string[] s = reader.ReadLine().Split(' ');
-				data[i].X = (float)double.Parse(s[0]);
-				// The file's second column becomes Z and the third becomes Y, so the third value
-				// is the height along the camera's up axis.
-				data[i].Z = (float)double.Parse(s[1]);
-				data[i].Y = (float)double.Parse(s[2]);
-				// Height maps to green brightness, clamped to 0..255: Y = -2 gives 0, Y = 0 gives
-				// 200, Y = 0.5 gives 250, and anything from 0.55 up saturates at 255.
-				int col = (int)((2+data[i].Y)*100);
-				if (col > 255) col = 255;
-				if (col < 0) col = 0;
-				data[i].Color = Color.FromArgb(0,col,0).ToArgb();
-			}
-			vertexBuffer.Unlock();
+				// The previous terrain's buffers are released first, and until the new index buffer
+				// holds the whole file renderFrame draws nothing.
+				if (vertexBuffer != null) vertexBuffer.Dispose();
+				if (indexBuffer != null) indexBuffer.Dispose();
+				indexBuffer = null;
+				verticesCount = int.Parse(reader.ReadLine());
 
-			indicesCount = int.Parse(reader.ReadLine());
-			// The count read here is the number of triangles, with three indices each; the same
-			// count is passed as the primitive count when drawing.
-			int [] d = new int[3*indicesCount];
-			// The index buffer is typed as int, so each index is 32 bits.
-			indexBuffer = new IndexBuffer(typeof(int), 3*indicesCount, device, Usage.WriteOnly, Pool.Default);
-			for (int i = 0; i < indicesCount; i++) 
-			{
-				string[] s = reader.ReadLine().Split(' ');
-				d[3*i+0] = int.Parse(s[0]);
-				d[3*i+1] = int.Parse(s[1]);
-				d[3*i+2] = int.Parse(s[2]);
-			}
-			indexBuffer.SetData(d, 0, 0);
+				vertexBuffer = new VertexBuffer(typeof(CustomVertex.PositionColored), verticesCount, device, Usage.WriteOnly, CustomVertex.PositionColored.Format, Pool.Default);      
+				// Passing 0, 0 locks the whole buffer.
+				CustomVertex.PositionColored[] data = (CustomVertex.PositionColored[])vertexBuffer.Lock(0, 0);
+				for (int i = 0; i < verticesCount; i++) 
+				{
+					string[] s = reader.ReadLine().Split(' ');
+					data[i].X = (float)double.Parse(s[0]);
+					// The file's second column becomes Z and the third becomes Y, so the third value
+					// is the height along the camera's up axis.
+					data[i].Z = (float)double.Parse(s[1]);
+					data[i].Y = (float)double.Parse(s[2]);
+					// Height maps to green brightness, clamped to 0..255: Y = -2 gives 0, Y = 0 gives
+					// 200, Y = 0.5 gives 250, and anything from 0.55 up saturates at 255.
+					int col = (int)((2+data[i].Y)*100);
+					if (col > 255) col = 255;
+					if (col < 0) col = 0;
+					data[i].Color = Color.FromArgb(0,col,0).ToArgb();
+				}
+				vertexBuffer.Unlock();
 
-			reader.Close();
+				indicesCount = int.Parse(reader.ReadLine());
+				// The count read here is the number of triangles, with three indices each; the same
+				// count is passed as the primitive count when drawing.
+				int [] d = new int[3*indicesCount];
+				for (int i = 0; i < indicesCount; i++) 
+				{
+					string[] s = reader.ReadLine().Split(' ');
+					d[3*i+0] = int.Parse(s[0]);
+					d[3*i+1] = int.Parse(s[1]);
+					d[3*i+2] = int.Parse(s[2]);
+				}
+				// The index buffer is typed as int, so each index is 32 bits.
+				indexBuffer = new IndexBuffer(typeof(int), 3*indicesCount, device, Usage.WriteOnly, Pool.Default);
+				indexBuffer.SetData(d, 0, 0);
+			}
 		}
 
 		private bool initializeGraphics()
@@ -104,8 +109,8 @@ namespace terrainViewer
 		}
 		private void renderFrame()
 		{
-			// Nothing is drawn until a terrain has been loaded.
-			if ((device == null) || (vertexBuffer == null)) 
+			// Nothing is drawn until a terrain has been loaded whole.
+			if ((device == null) || (vertexBuffer == null) || (indexBuffer == null)) 
 				return;
 
 			// The World matrix is only rewritten while rotation is on, so unchecking it freezes

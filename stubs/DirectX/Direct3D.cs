@@ -48,7 +48,18 @@ namespace Microsoft.DirectX.Direct3D
 		public Matrix World = Matrix.Identity, View = Matrix.Identity, Projection = Matrix.Identity;
 	}
 
-	public class VertexBuffer
+	// What the buffers share: the device memory behind them, here only whether it was released.
+	public class Resource : IDisposable
+	{
+		public bool Disposed;
+
+		public void Dispose()
+		{
+			Disposed = true;
+		}
+	}
+
+	public class VertexBuffer : Resource
 	{
 		private Array data;
 
@@ -68,7 +79,7 @@ namespace Microsoft.DirectX.Direct3D
 		}
 	}
 
-	public class IndexBuffer
+	public class IndexBuffer : Resource
 	{
 		private Array data;
 
