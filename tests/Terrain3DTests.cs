@@ -71,6 +71,14 @@ public class Terrain3DTests
 			Assert.Equal(new[] { 0, 1, 2 }, Get<int[]>(form, "indices"));
 			Assert.Equal(PrimitiveType.TriangleList, device.DrawnType);
 			Assert.Equal(new[] { 3, 1 }, new[] { device.DrawnVertexCount, device.DrawnPrimitiveCount });
+
+			// A file that breaks off in its triangles is not drawn, and can be mended and read again.
+			string broken = TerrainFile("4\n0 0 0\n1 0 0\n0 1 0\n1 1 1\n2\n0 1 2\n1 3\n");
+			Assert.Throws<System.Reflection.TargetInvocationException>(() => Call(form, "ReadTriangles", broken));
+			Assert.NotSame(Get<object>(form, "vertices"), Frame(form).DrawnVertices);
+			System.IO.File.WriteAllText(broken, File);
+			Call(form, "ReadTriangles", broken);
+			Assert.Same(Get<object>(form, "vertices"), Frame(form).DrawnVertices);
 		});
 	}
 

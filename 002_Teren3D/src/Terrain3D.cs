@@ -236,29 +236,33 @@ namespace Teren3D
         // počet trojúhelníků, řádky "a b c" s indexy bodů
         private void ReadTriangles(string fileName)
         {
-            System.IO.StreamReader reader = new System.IO.StreamReader(fileName);
-            vertexCount = int.Parse(reader.ReadLine());
-            vertices = new CustomVertex.PositionColored[vertexCount];
-            for (int i = 0; i < vertexCount; i++)
+            using (System.IO.StreamReader reader = new System.IO.StreamReader(fileName))
             {
-                string[] s = reader.ReadLine().Split(' ');
-                vertices[i].X = float.Parse(s[0]);
-                vertices[i].Y = float.Parse(s[1]);
-                vertices[i].Z = float.Parse(s[2]);
-                // barva podle výšky z: zelená o jasu (2 + z) * 100, omezená na 0..255
-                int col = Math.Max(0, Math.Min(255, (int)((2 + vertices[i].Z) * 100)));
-                vertices[i].Color = Color.FromArgb(0, col, 0).ToArgb();
-            }
+                // dokud není načten celý soubor, nic se nekreslí
+                indices = null;
+                vertexCount = int.Parse(reader.ReadLine());
+                vertices = new CustomVertex.PositionColored[vertexCount];
+                for (int i = 0; i < vertexCount; i++)
+                {
+                    string[] s = reader.ReadLine().Split(' ');
+                    vertices[i].X = float.Parse(s[0]);
+                    vertices[i].Y = float.Parse(s[1]);
+                    vertices[i].Z = float.Parse(s[2]);
+                    // barva podle výšky z: zelená o jasu (2 + z) * 100, omezená na 0..255
+                    int col = Math.Max(0, Math.Min(255, (int)((2 + vertices[i].Z) * 100)));
+                    vertices[i].Color = Color.FromArgb(0, col, 0).ToArgb();
+                }
 
-            triangleCount = int.Parse(reader.ReadLine());
-            indices = new int[3 * triangleCount];
-            for (int i = 0; i < triangleCount; i++)
-            {
-                string[] s = reader.ReadLine().Split(' ');
-                for (int j = 0; j < 3; j++)
-                    indices[3 * i + j] = int.Parse(s[j]);
+                triangleCount = int.Parse(reader.ReadLine());
+                int[] newIndices = new int[3 * triangleCount];
+                for (int i = 0; i < triangleCount; i++)
+                {
+                    string[] s = reader.ReadLine().Split(' ');
+                    for (int j = 0; j < 3; j++)
+                        newIndices[3 * i + j] = int.Parse(s[j]);
+                }
+                indices = newIndices;
             }
-            reader.Close();
 
             // normalizovaná kopie musí patřit novému povrchu
             normVertices = null;
