@@ -59,7 +59,7 @@ public class TerrainViewerTests
 			// Green by height: (2 + Y) * 100, clamped to 0..255.
 			Assert.Equal(new[] { 0, 250, 255 }.Select(g => Color.FromArgb(0, g, 0).ToArgb()), v.Select(p => p.Color));
 			Assert.Equal(3, Get<int>(form, "verticesCount"));
-			Assert.Equal(1, Get<int>(form, "indicesCount"));
+			Assert.Equal(1, Get<int>(form, "trianglesCount"));
 			Assert.Equal(new[] { 0, 1, 2 }, Get<int[]>(Get<IndexBuffer>(form, "indexBuffer"), "data"));
 
 			// The next file releases these buffers. One that breaks off in its triangles is not drawn,

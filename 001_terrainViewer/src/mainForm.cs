@@ -20,7 +20,7 @@ namespace terrainViewer
 		private System.Windows.Forms.Button changeBgBut;
 
 		private Microsoft.DirectX.Direct3D.Device device = null;
-		private int indicesCount;
+		private int trianglesCount;
 		private Microsoft.DirectX.Direct3D.IndexBuffer indexBuffer = null;
 		private int verticesCount;
 		private Microsoft.DirectX.Direct3D.VertexBuffer vertexBuffer = null;
@@ -67,20 +67,20 @@ namespace terrainViewer
 				}
 				vertexBuffer.Unlock();
 
-				indicesCount = int.Parse(reader.ReadLine());
+				trianglesCount = int.Parse(reader.ReadLine());
 				// The count read here is the number of triangles, with three indices each; the same
 				// count is passed as the primitive count when drawing.
-				int [] d = new int[3*indicesCount];
-				for (int i = 0; i < indicesCount; i++) 
+				int [] indices = new int[3*trianglesCount];
+				for (int i = 0; i < trianglesCount; i++) 
 				{
 					string[] s = reader.ReadLine().Split(' ');
-					d[3*i+0] = int.Parse(s[0]);
-					d[3*i+1] = int.Parse(s[1]);
-					d[3*i+2] = int.Parse(s[2]);
+					indices[3*i+0] = int.Parse(s[0]);
+					indices[3*i+1] = int.Parse(s[1]);
+					indices[3*i+2] = int.Parse(s[2]);
 				}
 				// The index buffer is typed as int, so each index is 32 bits.
-				indexBuffer = new IndexBuffer(typeof(int), 3*indicesCount, device, Usage.WriteOnly, Pool.Default);
-				indexBuffer.SetData(d, 0, 0);
+				indexBuffer = new IndexBuffer(typeof(int), 3*trianglesCount, device, Usage.WriteOnly, Pool.Default);
+				indexBuffer.SetData(indices, 0, 0);
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace terrainViewer
 			device.VertexFormat = CustomVertex.PositionColored.Format;
 			device.SetStreamSource(0, vertexBuffer, 0);
 			device.Indices = indexBuffer;
-			device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, verticesCount, 0, indicesCount);
+			device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0, verticesCount, 0, trianglesCount);
 
 			device.EndScene();
 			device.Present();
@@ -305,16 +305,16 @@ namespace terrainViewer
 		/// </summary>
 		private void mainForm_KeyDown(object sender, KeyEventArgs e)
 		{
-			// oo is one tenth of the eye-to-target vector, so zooming moves the eye 10% of the
-			// current distance. For example, an eye at (0,10,-20) aiming at the origin gives oo =
-			// (0,-1,2).
-			Vector3 oo = new Vector3(destPosition.X, destPosition.Y, destPosition.Z);
-			oo.Subtract(eyePosition);
-			oo.Scale(0.1f);
+			// zoomStep is one tenth of the eye-to-target vector, so zooming moves the eye 10% of
+			// the current distance. For example, an eye at (0,10,-20) aiming at the origin gives
+			// zoomStep = (0,-1,2).
+			Vector3 zoomStep = new Vector3(destPosition.X, destPosition.Y, destPosition.Z);
+			zoomStep.Subtract(eyePosition);
+			zoomStep.Scale(0.1f);
 			switch(e.KeyCode)
 			{
-				case Keys.Add    : eyePosition.Add(oo); break;
-				case Keys.Subtract : eyePosition.Subtract(oo); break;
+				case Keys.Add    : eyePosition.Add(zoomStep); break;
+				case Keys.Subtract : eyePosition.Subtract(zoomStep); break;
 				case Keys.NumPad8 : destPosition.Z += 0.25f; break;
 				case Keys.NumPad6 : destPosition.X += 0.25f; break;
 				case Keys.NumPad2 : destPosition.Z -= 0.25f; break;
