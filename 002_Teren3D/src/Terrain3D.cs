@@ -131,9 +131,9 @@ namespace Teren3D
                 // The angles are wrapped into the range 0 to 2π after each move. One correction
                 // per move is enough only while a single mouse step changes an angle by less than
                 // 2π, which is about 251 pixels.
-                float eps = (float)(2 * Math.PI);
-                if (azimuth < 0) azimuth += eps; else if (azimuth > eps) azimuth -= eps;
-                if (elevation < 0) elevation += eps; else if (elevation > eps) elevation -= eps;
+                float fullTurn = (float)(2 * Math.PI);
+                if (azimuth < 0) azimuth += fullTurn; else if (azimuth > fullTurn) azimuth -= fullTurn;
+                if (elevation < 0) elevation += fullTurn; else if (elevation > fullTurn) elevation -= fullTurn;
             }
 
             // The last position is stored even when no button is held, so a drag that begins later
